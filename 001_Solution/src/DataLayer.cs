@@ -67,11 +67,10 @@ namespace Solution
         {
             get
             {
-                // Reads only the first service's table; throws if that service has no table, even
-                // though the setter tolerates one.
+                // The setter writes the same value to each service, so the first one tells it.
                 if( webServices != null && webServices.Length > 0 )
                 {
-                    return webServices[ 0 ].DatabaseTable.OpenQuoteString;
+                    return webServices[ 0 ].OpenQuoteString;
                 }
                 // With no services, falls back to the escaped double quote.
                 return "\\\"";
@@ -134,7 +133,7 @@ namespace Solution
             {
                 if( webServices != null && webServices.Length > 0 )
                 {
-                    return webServices[ 0 ].DatabaseTable.CloseQuoteString;
+                    return webServices[ 0 ].CloseQuoteString;
                 }
                 return "\\\"";
             }

@@ -39,7 +39,7 @@ namespace Solution
 		string connectionString;
 		string name;
 		Table[] tables;
-		StoredProcedure[] storedProcedures;
+		StoredProcedure[] storedProcedures=new StoredProcedure[0];
 		public string Name
 		{
 			get { return name; }
@@ -195,13 +195,13 @@ namespace Solution
 				case "Boolean":
 					returnType=typeof(System.Boolean);
 					break;
-				case "Short":
+				case "Int16":
 					returnType=typeof(System.Int16);
 					break;
-				case "Float":
+				case "Single":
 					returnType=typeof(System.Single);
 					break;
-				case "Long":
+				case "Int64":
 					returnType=typeof(System.Int64);
 					break;
 				default:
@@ -228,13 +228,13 @@ namespace Solution
 					type+="Boolean";
 					break;
 				case "short":
-					type+="Short";
+					type+="Int16";
 					break;
 				case "float":
-					type+="Float";
+					type+="Single";
 					break;
 				case "long":
-					type+="Long";
+					type+="Int64";
 					break;
 				default:
 					type+=friendlTypeName.Remove(1).ToUpper()+friendlTypeName.Substring(1);
@@ -511,8 +511,7 @@ namespace Solution
 		}
 
 		/// <summary>
-		/// Throws if storedProcedures is still null, as it is after the parameterless constructor
-		/// until the array is set or deserialized.
+		/// Appends the stored procedure to this database's list.
 		/// </summary>
 		public void AddStoredProcedure(StoredProcedure storedProcedure)
 		{

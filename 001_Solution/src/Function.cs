@@ -188,10 +188,8 @@ namespace Solution
 				string commandParameters = "";
 				foreach(Parameter p in parameters)
 				{
-					// Passes the raw parameter name as the argument, whereas MethodParameters
-					// declares it formatted; the two match only when formatting leaves the name
-					// unchanged.
-					commandParameters += "edc.AddParameter(@\"" + p.Name + "\", " + p.Name + ");\r\n";
+					// Passes the argument under the formatted name that MethodParameters declares.
+					commandParameters += "edc.AddParameter(@\"" + p.Name + "\", " + WebService.FormatCode(p.Name) + ");\r\n";
 				}
 				if(commandParameters.Length > 1)
 				{

@@ -49,6 +49,7 @@ namespace Solution
         }
 
         public WebService(string name, Table table, Solution solution)
+            : this()
         {
             DataLayer dataLayer = null;
             // Only a DataLayer supplies quoting and connection data; any other Solution leaves

@@ -11,6 +11,7 @@ using System.Security.Principal;
 using System.Runtime.Remoting.Channels.Tcp;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting;
+using FenraVio;
 
 namespace DataTableAccess
 {
@@ -159,58 +160,6 @@ namespace DataTableAccess
                     dr[i] = reader.GetValue(i);
                 dataTable.Rows.Add(dr);
             }
-        }
-    }
-
-    [Serializable]
-    public class PeldadorDatabaseCommand
-    {
-        public string SqlStatement
-        {
-            get { return sqlStatement; }
-        }
-
-        public string ConnectionString
-        {
-            get { return connectionString; }
-        }
-
-        public string CommandType
-        {
-            get { return commandType; }
-        }
-
-        public ArrayList Parameters
-        {
-            get { return parameters; }
-        }
-
-        private ArrayList parameters = new ArrayList();
-
-        private string connectionString;
-        private string sqlStatement;
-        private string commandType;
-
-        public PeldadorDatabaseCommand(string connectionString, string sqlStatement, string commandType)
-        {
-            this.connectionString = connectionString;
-            this.commandType = commandType;
-            this.sqlStatement = sqlStatement;
-        }
-
-        public void AddParameter(string name, object value)
-        {
-            Parameter p;
-            p.Name = name;
-            p.Value = value;
-            parameters.Add(p);
-        }
-
-        [Serializable]
-        public struct Parameter
-        {
-            public string Name;
-            public object Value;
         }
     }
 }

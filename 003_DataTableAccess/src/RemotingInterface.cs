@@ -1,5 +1,6 @@
 using System.Data;
 using System.Collections;
+using FenraVio;
 
 namespace DataTableAccess
 {

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Data;
 using System.Data.OleDb;
 using System.Web.Services;
+using FenraVio;
 
 namespace DataTableAccess
 {
@@ -42,7 +43,7 @@ namespace DataTableAccess
 				connectionString, selectCommand, "Select");
 			currentRecordIndex = 0;
 			DataTable dt = new DataTable();
-			DataSourceAccess.ExecutePeldadorCommand( dt, edc);
+			FenraVio.DataSourceAccess.ExecutePeldadorCommand( dt, edc);
 			dataTable = dt;
 		}
 
@@ -115,7 +116,7 @@ namespace DataTableAccess
 		public bool HasMoreRows()
 		{
 			InitializeState();
-			if ( currentRecordIndex <= dataTable.Rows.Count )
+			if ( currentRecordIndex < dataTable.Rows.Count - 1 )
 				return true;
 			return false;
 		}

@@ -57,11 +57,11 @@ public class WebInterfaceRemoting
 			}
 			else if (type == "Stored_Procedure")
 			{
-				remReq.WebServiceType = FenraVio.DataSourceAccess.WebServiceTypes.Stored_Procedure;
+				remReq.WebServiceType = FenraVio.DataSourceAccess.WebServiceTypes.StoredProcedure;
 			}
 			else if (type == "Query")
 			{
-				remReq.WebServiceType = FenraVio.DataSourceAccess.WebServiceTypes.Query;
+				remReq.WebServiceType = FenraVio.DataSourceAccess.WebServiceTypes.Sql;
 			}
 			tmp = remObject.GetWsdl(remReq);
 		}
@@ -103,7 +103,7 @@ public class WebInterfaceRemoting
 		{
 			RemotingInterface remObject = (RemotingInterface)Activator.GetObject(typeof(RemotingInterface),
 												"tcp://localhost:"+remotingServicePort+"/PeldadorRemoting");
-			WsdlMethod[] wsdlMethods = remObject.GetFunctionWsdlMethods(webService.DataLayerName, webService.WebServiceType);
+			WsdlMethod[] wsdlMethods = remObject.GetFunctionWsdlMethods(webService.DataLayerName, (DataSourceAccess.WebServiceTypes)webService.WebServiceType);
 			if (wsdlMethods != null)
 			{
 				WsdlMethod wsdlMethod = GetWsdlMethod(wsdlMethods, webMethodName);
@@ -185,11 +185,11 @@ public class WebInterfaceRemoting
 				}
 				else if (webServiceType == "Stored_Procedure")
 				{
-					remReq.WebServiceType = FenraVio.DataSourceAccess.WebServiceTypes.Stored_Procedure;
+					remReq.WebServiceType = FenraVio.DataSourceAccess.WebServiceTypes.StoredProcedure;
 				}
 				else if (webServiceType == "Query")
 				{
-					remReq.WebServiceType = FenraVio.DataSourceAccess.WebServiceTypes.Query;
+					remReq.WebServiceType = FenraVio.DataSourceAccess.WebServiceTypes.Sql;
 				}
 				webMethodResults = remObject.InvokeWebMethod(remReq);
 			}

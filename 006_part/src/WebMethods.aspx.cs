@@ -8,6 +8,7 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 
 using System.Reflection;
+using DataTableAccess;
 
 using FenraVio;
 using Solution;
@@ -23,7 +24,7 @@ public partial class WebMethods : System.Web.UI.Page
 
         if (solutionName != null & webServiceName != null & type != null)
         {
-            Solution.Solution s = Solutions.Instance.GetDataLayerFromName(solutionName);
+            Solution.DataLayer s = Solutions.Instance.GetDataLayerFromName(solutionName);
 
             ArrayList items = new ArrayList();
 
@@ -54,7 +55,7 @@ public partial class WebMethods : System.Web.UI.Page
                         items.Add(row);
                     }
 
-                    MethodInfo[] webMethods = PeldadorReflection.GetWebMethods(typeof(FunctionWebService));
+                    MethodInfo[] webMethods = PeldadorReflection.GetWebMethods(typeof(DataTableWebService));
 
                     foreach (MethodInfo method in webMethods)
                     {
@@ -79,7 +80,7 @@ public partial class WebMethods : System.Web.UI.Page
                         items.Add(row);
                     }
 
-                    MethodInfo[] webMethods = PeldadorReflection.GetWebMethods(typeof(FunctionWebService));
+                    MethodInfo[] webMethods = PeldadorReflection.GetWebMethods(typeof(DataTableWebService));
 
                     foreach (MethodInfo method in webMethods)
                     {

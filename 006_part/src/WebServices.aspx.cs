@@ -58,7 +58,7 @@ public partial class WebServices : System.Web.UI.Page
                     row["Type"] = "Table";
                     wsdlNavigateUrl = ResolveClientUrl("~/" + solutionName + "/" + w.Name + ".asmx?WSDL");
                 }
-                else if (w.WebServiceType == WebService.Types.Query)
+                else if (w.WebServiceType == WebService.Types.Sql)
                 {
                     row["Type"] = "Query";
                     wsdlNavigateUrl = ResolveClientUrl("~/" + solutionName + "/Queries.asmx?WSDL");

@@ -1,0 +1,15 @@
+using System;
+
+namespace FenraVio
+{
+    [Serializable]
+    public class Privilege
+    {
+        public enum AccessType
+        {
+            Read,
+            Write,
+            Execute
+        }
+    }
+}

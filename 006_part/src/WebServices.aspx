@@ -1,0 +1,4 @@
+<%@ Page Language="C#" MasterPageFile="~/UserInterface.master" AutoEventWireup="true" CodeFile="WebServices.aspx.cs" Inherits="WebServices" Title="Untitled Page" %>
+<asp:Content ID="Content1" ContentPlaceHolderID="ContentPlaceHolder1" Runat="Server">
+    <asp:GridView ID="GridView1" runat="server" OnDataBound="GridView1_DataBound"></asp:GridView>
+</asp:Content>
