@@ -125,7 +125,7 @@ namespace PeldadorService
 
         public string InvokeWebMethod(RemotingRequest request)
         {
-            WebService webService = GetWebService(request);
+            WebService webService = GetWebService(GetDataLayer(request.SolutionName), request);
             string[] args = request.WebMethodParameters ?? new string[0];
             if (request.WebServiceType == DataSourceAccess.WebServiceTypes.Table)
             {
@@ -189,7 +189,8 @@ namespace PeldadorService
         /// </summary>
         public string GetWsdl(RemotingRequest request)
         {
-            WebService webService = GetWebService(request);
+            DataLayer dataLayer = GetDataLayer(request.SolutionName);
+            WebService webService = GetWebService(dataLayer, request);
             string name = webService.FormattedName;
             StringBuilder types = new StringBuilder(), messages = new StringBuilder(), portType = new StringBuilder(), binding = new StringBuilder();
             if (request.WebServiceType == DataSourceAccess.WebServiceTypes.Table)
@@ -207,7 +208,7 @@ namespace PeldadorService
             }
             else
             {
-                foreach (Function function in GetFunctions(GetDataLayer(request.SolutionName), request.WebServiceType))
+                foreach (Function function in GetFunctions(dataLayer, request.WebServiceType))
                 {
                     string elements = "";
                     if (function is StoredProcedure)
@@ -284,9 +285,8 @@ namespace PeldadorService
             throw new Exception("No solution " + solutionName);
         }
 
-        private WebService GetWebService(RemotingRequest request)
+        private static WebService GetWebService(DataLayer dataLayer, RemotingRequest request)
         {
-            DataLayer dataLayer = GetDataLayer(request.SolutionName);
             WebService webService;
             if (request.WebServiceType == DataSourceAccess.WebServiceTypes.Table)
             {
