@@ -29,9 +29,9 @@ namespace Tests
         {
             string page = Get("WebServices.aspx?SolutionName=Shop");
 
-            Assert.Contains("Products</a></td><td>Table</td><td><a href=\"Shop/Products.asmx?WSDL\">", page);
-            Assert.Contains("StoredProcedures</a></td><td>Stored_Procedure</td><td><a href=\"Shop/StoredProcedures.asmx?WSDL\">", page);
-            Assert.Contains("Queries</a></td><td>Query</td><td><a href=\"Shop/Queries.asmx?WSDL\">", page);
+            Assert.Contains("Products</a></td><td>Table</td><td><a href=\"/Shop/Products.asmx?WSDL\">", page);
+            Assert.Contains("StoredProcedures</a></td><td>Stored_Procedure</td><td><a href=\"/Shop/StoredProcedures.asmx?WSDL\">", page);
+            Assert.Contains("Queries</a></td><td>Query</td><td><a href=\"/Shop/Queries.asmx?WSDL\">", page);
         }
 
         [Fact]
@@ -82,7 +82,13 @@ namespace Tests
             Assert.Contains("<wsdl:operation name=\"ProductStock\">", Get("Shop/Queries.asmx?WSDL"));
             Assert.Contains(">FilterSearch</a>", Get("Shop/Products.asmx"));
             Assert.Contains(">ProductsInStock</a>", Get("Shop/StoredProcedures.asmx"));
-            Assert.Contains("Stored_Procedure</td>", Get("Shop/"));
+            string page = Get("Shop/");
+            Assert.Contains("Stored_Procedure</td>", page);
+
+            WebClient client = new WebClient();
+            Uri wsdlLink = new Uri(new Uri(Shop.SiteUrl + "Shop/"), Regex.Match(page, "href=\"([^\"]*StoredProcedures.asmx\\?WSDL)\"").Groups[1].Value);
+            Assert.Contains("<wsdl:operation name=\"ProductsInStock\">", client.DownloadString(wsdlLink));
+            Assert.StartsWith("text/xml", client.ResponseHeaders[HttpResponseHeader.ContentType]);
         }
 
         [Fact]

@@ -56,17 +56,17 @@ public partial class WebServices : System.Web.UI.Page
                 if (w.WebServiceType == WebService.Types.Table)
                 {
                     row["Type"] = "Table";
-                    wsdlNavigateUrl = ResolveClientUrl("~/" + solutionName + "/" + w.Name + ".asmx?WSDL");
+                    wsdlNavigateUrl = ResolveUrl("~/" + solutionName + "/" + w.Name + ".asmx?WSDL");
                 }
                 else if (w.WebServiceType == WebService.Types.Sql)
                 {
                     row["Type"] = "Query";
-                    wsdlNavigateUrl = ResolveClientUrl("~/" + solutionName + "/Queries.asmx?WSDL");
+                    wsdlNavigateUrl = ResolveUrl("~/" + solutionName + "/Queries.asmx?WSDL");
                 }
                 else
                 {
                     row["Type"] = "Stored_Procedure";
-                    wsdlNavigateUrl = ResolveClientUrl("~/" + solutionName + "/StoredProcedures.asmx?WSDL");
+                    wsdlNavigateUrl = ResolveUrl("~/" + solutionName + "/StoredProcedures.asmx?WSDL");
                 }
                         
                 row["WSDL"] = wsdlNavigateUrl;
