@@ -1,6 +1,9 @@
 using System;
+using System.Collections;
 using System.Data;
 using System.IO;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using DataTableAccess;
@@ -72,6 +75,12 @@ namespace Tests
                 DataTableWebService read = new DataTableWebService(Shop.ConnectionString, "", "session");
                 read.DeserializeDataTable(path);
                 Assert.Equal("Cherries", read.dataTable.Rows[2]["Product Name"]);
+
+                using (FileStream file = File.Create(path))
+                {
+                    new BinaryFormatter().Serialize(file, new Hashtable());
+                }
+                Assert.Throws<SerializationException>(() => read.DeserializeDataTable(path));
             }
             finally
             {
@@ -82,7 +91,7 @@ namespace Tests
         [Fact]
         public void DataTableWebService_adds_its_columns_of_a_type_to_a_table()
         {
-            Shop.Execute("CREATE TABLE Notes (ID DOUBLE PRIMARY KEY)");
+            Shop.Execute("CREATE TABLE [Product Notes] (ID DOUBLE PRIMARY KEY)");
             try
             {
                 DataTableWebService service = new DataTableWebService(Shop.ConnectionString, "", "session");
@@ -90,15 +99,26 @@ namespace Tests
                 service.dataTable.Columns.Add("Note", typeof(string));
                 service.dataTable.Columns.Add("Count", typeof(int));
 
-                service.AddDataTableColumns("Notes", "String", "VARCHAR(20)");
+                service.AddDataTableColumns("Product Notes", "String", "VARCHAR(20)");
 
-                Solution.Table notes = Array.Find(new Solution.Database("shop", Shop.ConnectionString).GetTables(), t => t.Name == "Notes");
+                Solution.Table notes = Array.Find(new Solution.Database("shop", Shop.ConnectionString).GetTables(), t => t.Name == "Product Notes");
                 Assert.Equal(new[] { "ID", "Note" }, Array.ConvertAll(notes.Columns, c => c.Name));
             }
             finally
             {
-                Shop.Execute("DROP TABLE Notes");
+                Shop.Execute("DROP TABLE [Product Notes]");
             }
+        }
+
+        [Fact]
+        public void Older_DataSourceAccess_reads_only_the_objects_of_its_protocol()
+        {
+            MemoryStream table = new MemoryStream(), other = new MemoryStream();
+            DataSourceAccess.WriteObjectToStream(table, Shop.Products());
+            DataSourceAccess.WriteObjectToStream(other, new Hashtable());
+            table.Position = other.Position = 0;
+            Assert.Equal("Cherries", ((DataTable)DataSourceAccess.GetObjectFromStream(table)).Rows[2]["Product Name"]);
+            Assert.Throws<SerializationException>(() => DataSourceAccess.GetObjectFromStream(other));
         }
 
         [Fact]

@@ -65,7 +65,7 @@ namespace Tests
             PeldadorDatabaseCommand edc = new PeldadorDatabaseCommand(Shop.ConnectionString, Shop.SelectCommand, "Select");
 
             Assert.False(DataSourceAccess.Login("session", "user", "password"));
-            Exception denied = Assert.Throws<Exception>(() => DataSourceAccess.GetDataTable(edc, "session", "Shop", "Products", DataSourceAccess.WebServiceTypes.Table));
+            Exception denied = Assert.Throws<Exception>(() => Shop.WhileAnotherCallIsConnected<DataTable>(() => DataSourceAccess.GetDataTable(edc, "session", "Shop", "Products", DataSourceAccess.WebServiceTypes.Table)));
             Assert.StartsWith("Access denied.", denied.Message);
             Exception limit = Assert.Throws<Exception>(() => DataSourceAccess.UpdateDataSource(new DataTable(), edc, "session", "Shop", "Products", false));
             Assert.StartsWith("Concurrent access limit exceeded.", limit.Message);
@@ -87,6 +87,11 @@ namespace Tests
             PeldadorDatabaseCommand read = (PeldadorDatabaseCommand)DataSourceAccess.GetObjectFromStream(stream);
             Assert.Equal("ProductsInStock", read.SqlStatement);
             Assert.Equal(5.0, ((PeldadorDatabaseCommand.Parameter)read.Parameters[0]).Value);
+
+            stream = new MemoryStream();
+            DataSourceAccess.WriteObjectToStream(stream, new System.Collections.Hashtable());
+            stream.Position = 0;
+            Assert.Throws<System.Runtime.Serialization.SerializationException>(() => DataSourceAccess.GetObjectFromStream(stream));
         }
     }
 }

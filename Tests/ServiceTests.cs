@@ -59,6 +59,8 @@ namespace Tests
             string stock = WebInterfaceRemoting.Invoke("Shop", "Queries", "Query", "ProductStock", new string[0], "one");
             Assert.Contains("<Product_x0020_Name>Bananas</Product_x0020_Name>", stock);
             Assert.Equal(stock, WebInterfaceRemoting.WebMethodResults);
+
+            Assert.Contains("<ID>1</ID>", Shop.WhileAnotherCallIsConnected(() => WebInterfaceRemoting.Invoke("Shop", "Products", "Table", "GetFirstRow", new string[0], "four")));
         }
 
         [Fact]

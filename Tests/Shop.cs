@@ -1,5 +1,8 @@
+using System;
 using System.Data;
 using System.Data.Odbc;
+using System.Runtime.Remoting.Channels;
+using System.Runtime.Remoting.Channels.Tcp;
 using FenraVio;
 using Xunit;
 
@@ -23,6 +26,24 @@ namespace Tests
             DataTable products = new DataTable();
             DataSourceAccess.ExecutePeldadorCommand(products, new PeldadorDatabaseCommand(ConnectionString, SelectCommand + " ORDER BY ID", "Select"));
             return products;
+        }
+
+        /// <summary>
+        /// Makes a call while another call holds its channel to the service under the default
+        /// name, as a concurrent request does.
+        /// </summary>
+        public static T WhileAnotherCallIsConnected<T>(Func<T> call)
+        {
+            TcpClientChannel other = new TcpClientChannel();
+            ChannelServices.RegisterChannel(other, false);
+            try
+            {
+                return call();
+            }
+            finally
+            {
+                ChannelServices.UnregisterChannel(other);
+            }
         }
 
         /// <summary>

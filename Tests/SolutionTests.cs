@@ -40,12 +40,13 @@ namespace Tests
             Database database = new Database();
             Assert.Equal(typeof(double), database.GetSystemType(OleDbType.Double));
             Assert.Equal(typeof(DateTime), database.GetSystemType(OleDbType.DBTimeStamp));
+            Assert.Equal(typeof(byte[]), database.GetSystemType(OleDbType.VarBinary));
             Assert.Throws<Exception>(() => database.GetSystemType(OleDbType.IDispatch));
 
             Assert.Equal(OleDbType.Integer, Database.GetOleDbType(typeof(int)));
             Assert.Equal(OleDbType.VarChar, Database.GetOleDbType(typeof(string)));
             MethodInfo byProviderName = typeof(Database).GetMethod("GetOleDbType", BindingFlags.NonPublic | BindingFlags.Instance);
-            Assert.Equal(OleDbType.DBDate, byProviderName.Invoke(database, new object[] { "DBTYPE_DATE" }));
+            Assert.Equal(OleDbType.Date, byProviderName.Invoke(database, new object[] { "DBTYPE_DATE" }));
             Assert.IsType<Exception>(Assert.Throws<TargetInvocationException>(() => byProviderName.Invoke(database, new object[] { "DBTYPE_X" })).InnerException);
         }
 

@@ -53,9 +53,24 @@ namespace Tests
             Assert.Single(Regex.Matches(Get(GetRowAtTest), "type=\"text\""));
         }
 
-        static string Invoke(string value)
+        /// <summary>
+        /// A client that keeps its cookies, and so its session, as a browser does.
+        /// </summary>
+        class Browser : WebClient
         {
-            string page = Get(GetRowAtTest);
+            readonly CookieContainer cookies = new CookieContainer();
+
+            protected override WebRequest GetWebRequest(Uri address)
+            {
+                HttpWebRequest request = (HttpWebRequest)base.GetWebRequest(address);
+                request.CookieContainer = cookies;
+                return request;
+            }
+        }
+
+        static string Invoke(Browser browser, string value)
+        {
+            string page = browser.DownloadString(Shop.SiteUrl + GetRowAtTest);
             NameValueCollection form = new NameValueCollection();
             foreach (Match hidden in Regex.Matches(page, "<input type=\"hidden\" name=\"([^\"]+)\" id=\"[^\"]*\" value=\"([^\"]*)\""))
             {
@@ -63,14 +78,16 @@ namespace Tests
             }
             form[Regex.Match(page, "name=\"([^\"]+parameterValue)\"").Groups[1].Value] = value;
             form[Regex.Match(page, "type=\"submit\" name=\"([^\"]+)\"").Groups[1].Value] = "Invoke";
-            return Encoding.UTF8.GetString(new WebClient().UploadValues(Shop.SiteUrl + GetRowAtTest, form));
+            return Encoding.UTF8.GetString(browser.UploadValues(Shop.SiteUrl + GetRowAtTest, form));
         }
 
         [Fact]
         public void Invoke_button_shows_the_result_or_the_error()
         {
-            Assert.Contains("<Product_x0020_Name>Bananas</Product_x0020_Name>", Invoke("1"));
-            Assert.StartsWith("<ErrorMessage>System.FormatException", Invoke("first"));
+            Browser one = new Browser(), two = new Browser();
+            Assert.Contains("<Product_x0020_Name>Bananas</Product_x0020_Name>", Invoke(one, "1"));
+            Assert.StartsWith("<ErrorMessage>System.FormatException", Invoke(two, "first"));
+            Assert.Contains("<Product_x0020_Name>Bananas</Product_x0020_Name>", one.DownloadString(Shop.SiteUrl + "WebMethodResults.aspx"));
         }
 
         [Fact]

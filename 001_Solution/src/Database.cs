@@ -134,7 +134,7 @@ namespace Solution
 
 					// GetColumns opens a second connection for each table while this one is still
 					// open.
-					database.Add(new Table(nameWithPrefix,GetColumns(nameWithPrefix),this.name));
+					database.Add(new Table(nameWithPrefix,GetColumns(row[SCHEMA_NAME_ROW] as string,row[TABLE_NAME_ROW].ToString()),this.name));
 				}
 			}
 			finally
@@ -244,8 +244,8 @@ namespace Solution
 		}
 
 		/// <summary>
-		/// Maps provider type names, as returned by GetDataTypeName, to OleDbType; DBTYPE_DATE is
-		/// treated as DBDate, and any unlisted name throws.
+		/// Maps provider type names, as returned by GetDataTypeName, to OleDbType; any unlisted name
+		/// throws.
 		/// </summary>
 		private OleDbType GetOleDbType(string dataType)
 		{			
@@ -258,7 +258,7 @@ namespace Solution
 				case "DBTYPE_CY":
 					return OleDbType.Currency;
 				case "DBTYPE_DATE":
-					return OleDbType.DBDate;
+					return OleDbType.Date;
 				case "DBTYPE_DBDATE":
 					return OleDbType.DBDate;
 				case "DBTYPE_DBTIMESTAMP":
@@ -314,7 +314,7 @@ namespace Solution
 			switch(typeCode)
 			{
 				case TypeCode.Byte:
-					return OleDbType.Binary;
+					return OleDbType.UnsignedTinyInt;
 				case TypeCode.Boolean:
 					return OleDbType.Boolean;
 				case TypeCode.Char:
@@ -366,7 +366,7 @@ namespace Solution
 				case OleDbType.BigInt:
 					return(typeof (Int64));
 				case OleDbType.Binary:
-					return typeof(System.Byte);
+					return typeof(System.Byte[]);
 				case OleDbType.Boolean:
 					return typeof(Boolean);
 				case OleDbType.BSTR:
@@ -394,7 +394,7 @@ namespace Solution
 				case OleDbType.Integer:
 					return typeof(Int32);
 				case OleDbType.LongVarBinary:
-					return typeof(System.Byte);
+					return typeof(System.Byte[]);
 				case OleDbType.LongVarChar:
 					return typeof(String);
 				case OleDbType.LongVarWChar:
@@ -418,7 +418,7 @@ namespace Solution
 				case OleDbType.UnsignedTinyInt:
 					return typeof(System.Byte);
 				case OleDbType.VarBinary:
-					return typeof(System.Byte);
+					return typeof(System.Byte[]);
 				case OleDbType.VarChar:
 					return typeof(String);
 				case OleDbType.Variant:
@@ -438,18 +438,18 @@ namespace Solution
 		/// <summary>
 		/// Returns the columns of the specified table in this database
 		/// </summary>
+		/// <param name="schema">The table's schema, or null where the provider has none</param>
 		/// <param name="table"></param>
 		/// <returns></returns>
-		Column[] GetColumns(string table)
+		Column[] GetColumns(string schema,string table)
 		{
 			OleDbConnection connection=new OleDbConnection(connectionString);
 			connection.Open();
 			ArrayList columns=new ArrayList();
 			try
 			{
-				// The third restriction is TABLE_NAME, and the name passed is "schema.table"
-				// whenever GetTables found a schema.
-				DataTable columnsTable=connection.GetOleDbSchemaTable(OleDbSchemaGuid.Columns,new object[]{null,null,table,null});
+				// The second and third restrictions are TABLE_SCHEMA and TABLE_NAME.
+				DataTable columnsTable=connection.GetOleDbSchemaTable(OleDbSchemaGuid.Columns,new object[]{null,schema,table,null});
 
 				foreach(DataRow row in columnsTable.Rows)
 				{

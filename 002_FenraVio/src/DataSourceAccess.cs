@@ -38,6 +38,7 @@ namespace FenraVio
             string objectString = sr.ReadLine();
             Byte[] buffer = System.Convert.FromBase64String(objectString);
             System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+            bf.Binder = new PeldadorSerializationBinder();
             MemoryStream ms = new MemoryStream(buffer);
             return bf.Deserialize(ms);
         }
@@ -60,7 +61,8 @@ namespace FenraVio
 
         public static bool Login(string sessionId, string userName, string password)
         {
-            System.Runtime.Remoting.Channels.Tcp.TcpChannel channel = new System.Runtime.Remoting.Channels.Tcp.TcpChannel();
+            // An unnamed channel: a name can be registered only once at a time, and each call registers its own.
+            System.Runtime.Remoting.Channels.Tcp.TcpChannel channel = new System.Runtime.Remoting.Channels.Tcp.TcpChannel(new System.Collections.Hashtable { { "name", "" } }, null, null);
             System.Runtime.Remoting.Channels.ChannelServices.RegisterChannel(channel, true);
             bool success = false;
             try
@@ -79,7 +81,7 @@ namespace FenraVio
         {
             DataTable dt = null;
             System.Runtime.Remoting.Channels.Tcp.TcpChannel channel = null;
-            channel = new System.Runtime.Remoting.Channels.Tcp.TcpChannel();
+            channel = new System.Runtime.Remoting.Channels.Tcp.TcpChannel(new System.Collections.Hashtable { { "name", "" } }, null, null);
             System.Runtime.Remoting.Channels.ChannelServices.RegisterChannel(channel, true);
             try
             {
@@ -117,7 +119,7 @@ namespace FenraVio
         {
             bool success = false;
             System.Runtime.Remoting.Channels.Tcp.TcpChannel channel = null;
-            channel = new System.Runtime.Remoting.Channels.Tcp.TcpChannel();
+            channel = new System.Runtime.Remoting.Channels.Tcp.TcpChannel(new System.Collections.Hashtable { { "name", "" } }, null, null);
             System.Runtime.Remoting.Channels.ChannelServices.RegisterChannel(channel, true);
             try
             {

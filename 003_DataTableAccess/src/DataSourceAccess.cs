@@ -37,6 +37,7 @@ namespace DataTableAccess
 			string s = reader.ReadLine();
 			byte[] buffer = Convert.FromBase64String(s);                
 			BinaryFormatter formatter = new BinaryFormatter();
+			formatter.Binder = new PeldadorSerializationBinder();
 			return formatter.Deserialize( new MemoryStream(buffer));
 		}
 
@@ -63,7 +64,8 @@ namespace DataTableAccess
 		{
 			DataTable dt = null;
 
-			TcpChannel chan = new TcpChannel();
+			// An unnamed channel: a name can be registered only once at a time, and each call registers its own.
+			TcpChannel chan = new TcpChannel(new Hashtable { { "name", "" } }, null, null);
 			ChannelServices.RegisterChannel(chan, true );
 			try
 			{

@@ -2,6 +2,7 @@ using System;
 using System.Data;
 using System.Data.OleDb;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Runtime.Serialization.Formatters.Binary;
 
 namespace DataTableAccess
@@ -67,6 +68,10 @@ namespace DataTableAccess
 
         public void AddDataTableColumns( string tableName, string dataTableType, string nativeType )
         {
+            // The names are quoted, each part of "schema.table" on its own. A type cannot be quoted,
+            // so it must be a type name with an optional size, such as "VARCHAR(20)" or "DECIMAL(10, 2)".
+            if ( !Regex.IsMatch( nativeType, @"^\w+( \w+)*( ?\( ?\w+ ?(, ?\w+ ?)?\))?$" ) )
+                throw new ArgumentException( "Not a column type: " + nativeType );
             OleDbConnection conn = new OleDbConnection( this.connectionString );
             conn.Open();
             try
@@ -75,7 +80,7 @@ namespace DataTableAccess
                     if ( dataTableType == "*" || dc.DataType.Name == dataTableType )
                     {
                         OleDbCommand command = 
-                            new OleDbCommand( "ALTER TABLE " + tableName + " ADD COLUMN [" + dc.ColumnName.Replace( "]", "]]" ) + "] " + nativeType, conn );
+                            new OleDbCommand( "ALTER TABLE [" + tableName.Replace( "]", "]]" ).Replace( ".", "].[" ) + "] ADD COLUMN [" + dc.ColumnName.Replace( "]", "]]" ) + "] " + nativeType, conn );
                         command.CommandType = CommandType.Text;
                         int result = command.ExecuteNonQuery();
                     }
@@ -106,6 +111,7 @@ namespace DataTableAccess
             try
             {
                 BinaryFormatter deserializer = new BinaryFormatter();
+                deserializer.Binder = new FenraVio.PeldadorSerializationBinder();
                 dataTable = (DataTable)deserializer.Deserialize( reader.BaseStream );
                 currentRecordIndex = 0;
             }

@@ -59,7 +59,8 @@ public class Solutions
 		Solutions tmpSolutions = new Solutions();
 		ArrayList toBeRtn = new ArrayList();
 		
-		TcpChannel chan = new TcpChannel();
+		// An unnamed channel: a name can be registered only once at a time, and each call registers its own.
+		TcpChannel chan = new TcpChannel(new Hashtable { { "name", "" } }, null, null);
 		// The channel is registered only for the duration of one call and unregistered in finally,
 		// so a failed call does not leave it registered.
 		ChannelServices.RegisterChannel(chan, true);

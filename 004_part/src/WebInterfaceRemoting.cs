@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using FenraVio;
 using System.Runtime.Remoting;
 using System.Runtime.Remoting.Channels.Tcp;
@@ -10,10 +11,11 @@ public class WebInterfaceRemoting
 	public const int DEFAULT_SERVICE_PORT = 33946;
 
 	/// <summary>
-	/// Static, so it is shared by all requests in the application and holds the result of the most
-	/// recent Invoke from any caller.
+	/// The result of the most recent Invoke on this thread. A page keeps the result that Invoke
+	/// returns in its own session, as the thread serves other users' requests too.
 	/// </summary>
-	private static string webMethodResults = "";
+	[ThreadStatic]
+	private static string webMethodResults;
 
 	public static string WebMethodResults
 	{
@@ -31,7 +33,8 @@ public class WebInterfaceRemoting
 	{
 		string tmp = "";
 
-		TcpChannel chan = new TcpChannel();
+		// An unnamed channel: a name can be registered only once at a time, and each call registers its own.
+		TcpChannel chan = new TcpChannel(new Hashtable { { "name", "" } }, null, null);
 		ChannelServices.RegisterChannel(chan, true);
 		
 		int remotingServicePort = DEFAULT_SERVICE_PORT;
@@ -89,7 +92,7 @@ public class WebInterfaceRemoting
 	{
 		WsdlParameter[] tmpWsdlParameters = new WsdlParameter[0];
 		
-		TcpChannel chan = new TcpChannel();
+		TcpChannel chan = new TcpChannel(new Hashtable { { "name", "" } }, null, null);
 		ChannelServices.RegisterChannel(chan, true);
 		
 		int remotingServicePort = DEFAULT_SERVICE_PORT;
@@ -107,10 +110,12 @@ public class WebInterfaceRemoting
 			if (wsdlMethods != null)
 			{
 				WsdlMethod wsdlMethod = GetWsdlMethod(wsdlMethods, webMethodName);
-				// A method name missing from the list gives null here and throws
-				// NullReferenceException; a null list from the service yields an empty array
-				// instead.
-				tmpWsdlParameters = wsdlMethod.Parameters;
+				// A method name missing from the list, like a null list from the service, yields
+				// an empty array.
+				if (wsdlMethod != null)
+				{
+					tmpWsdlParameters = wsdlMethod.Parameters;
+				}
 			}
 		}
 		finally
@@ -124,7 +129,7 @@ public class WebInterfaceRemoting
 	{
 		WsdlParameter[] tmpWsdlParameters = new WsdlParameter[0];
 		
-		TcpChannel chan = new TcpChannel();
+		TcpChannel chan = new TcpChannel(new Hashtable { { "name", "" } }, null, null);
 		ChannelServices.RegisterChannel(chan, true);
 
 		int remotingServicePort = DEFAULT_SERVICE_PORT;
@@ -142,7 +147,10 @@ public class WebInterfaceRemoting
 			if (wsdlMethods != null)
 			{
 				WsdlMethod wsdlMethod = GetWsdlMethod(wsdlMethods, webMethodName);
-				tmpWsdlParameters = wsdlMethod.Parameters;
+				if (wsdlMethod != null)
+				{
+					tmpWsdlParameters = wsdlMethod.Parameters;
+				}
 			}
 		}
 		finally
@@ -155,11 +163,11 @@ public class WebInterfaceRemoting
 	public static string Invoke(string solutionName, string webServiceName, string webServiceType, 
 								string methodName, string[] args, string sessionId)
 	{
-		// With a null type nothing is sent and the previous call's result, possibly another
-		// request's, is returned unchanged.
+		// With a null type nothing is sent and the result is empty.
+		webMethodResults = "";
 		if (webServiceType != null)
 		{
-			TcpChannel chan = new TcpChannel();
+			TcpChannel chan = new TcpChannel(new Hashtable { { "name", "" } }, null, null);
 			ChannelServices.RegisterChannel(chan, true);
 		
 			int remotingServicePort = DEFAULT_SERVICE_PORT;

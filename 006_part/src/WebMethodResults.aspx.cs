@@ -13,7 +13,7 @@ public partial class WebMethodResults : System.Web.UI.Page
 
     protected void Page_Load(object sender, EventArgs e)
     {
-        SendResponse(WebInterfaceRemoting.WebMethodResults);
+        SendResponse((string)Session["WebMethodResults"]);
     }
 
     private void SendResponse(string response)

@@ -185,7 +185,7 @@ public partial class WebMethodTest : System.Web.UI.Page
             i++;
         }
 
-        WebInterfaceRemoting.Invoke(solutionName, webServiceName, webServiceType, webMethodName, parameterValues, Session.SessionID);
+        Session["WebMethodResults"] = WebInterfaceRemoting.Invoke(solutionName, webServiceName, webServiceType, webMethodName, parameterValues, Session.SessionID);
         
         Response.Redirect("~/WebMethodResults.aspx");
     }
