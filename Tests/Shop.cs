@@ -6,7 +6,7 @@ using System.Runtime.Remoting.Channels.Tcp;
 using FenraVio;
 using Xunit;
 
-// The tests share the sample database and the remoting channel name: one at a time.
+// The tests share the sample database: one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Tests

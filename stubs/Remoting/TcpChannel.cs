@@ -1,9 +1,9 @@
 // Stand-in for System.Runtime.Remoting.Channels.Tcp.TcpChannel. Every call site registers its
 // channel with ChannelServices.RegisterChannel(chan, true), and Mono's TcpChannel is not an
 // ISecurableChannel, so that throws. This client channel hands on to Mono's TcpClientChannel, with
-// its properties (such as "name"), and accepts the security flag, but it secures nothing: Windows' Negotiate security is not on this
-// machine. It is compiled into each assembly that makes a TcpChannel, where a type of the same
-// assembly takes precedence over Mono's (warning CS0436).
+// its properties (such as "name"), and accepts the security flag, but it secures nothing: Windows'
+// Negotiate security is not on this machine. It is compiled into each assembly that makes a
+// TcpChannel, where a type of the same assembly takes precedence over Mono's (warning CS0436).
 using System.Runtime.Remoting.Messaging;
 
 namespace System.Runtime.Remoting.Channels.Tcp
