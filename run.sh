@@ -2,7 +2,8 @@
 # ./run.sh test   builds every part, starts the servers, runs the tests and stops the servers.
 # ./run.sh start  builds, starts the web interface with all it needs and waits for Ctrl-C.
 # The servers: MariaDB with the sample database (stubs/shop.sql), the background-service stand-in
-# (stubs/Service) with its sample store, fastcgi-mono-server4 on the site 006_part/src, and nginx.
+# (stubs/Service) with its sample store, fastcgi-mono-server4 on the site folder
+# PeldadorWebInterface, and nginx.
 set -euo pipefail
 cd "$(dirname "$0")"
 ROOT=$PWD
@@ -16,7 +17,7 @@ PIDS=()
 
 build() {
     dotnet build Tests/Tests.csproj -nologo -v q
-    dotnet build 005_ASP/App_global.asax.csproj -nologo -v q
+    dotnet build ASP/App_global.asax.csproj -nologo -v q
     dotnet build stubs/Service/Service.csproj -nologo -v q
 }
 
@@ -49,7 +50,7 @@ start_servers() {
     PIDS+=($!)
     wait_for_port $SERVICE_PORT
 
-    fastcgi-mono-server4 /applications=/:"$ROOT/006_part/src/" /socket=tcp:127.0.0.1:$FASTCGI_PORT > "$RUN/fastcgi.log" 2>&1 &
+    fastcgi-mono-server4 /applications=/:"$ROOT/PeldadorWebInterface/" /socket=tcp:127.0.0.1:$FASTCGI_PORT > "$RUN/fastcgi.log" 2>&1 &
     PIDS+=($!)
     cat > "$RUN/nginx.conf" <<CONF
 daemon off;
@@ -65,7 +66,7 @@ http {
     scgi_temp_path $RUN/nginx/scgi;
     server {
         listen 127.0.0.1:$SITE_PORT;
-        root $ROOT/006_part/src;
+        root $ROOT/PeldadorWebInterface;
         location / {
             include /etc/nginx/fastcgi_params;
             fastcgi_index Default.aspx;
