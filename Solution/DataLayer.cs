@@ -194,7 +194,7 @@ namespace Solution
         }
         #endregion
 
-        #region Contructors
+        #region Constructors
 
         public DataLayer()
 		{

@@ -107,7 +107,7 @@ namespace Solution
 		/// <returns></returns>
 		public Table[] GetTables()
 		{
-			ArrayList database=new ArrayList();
+			ArrayList tableList=new ArrayList();
 			OleDbConnection connection=new OleDbConnection(connectionString);
 			connection.Open();
 
@@ -134,7 +134,7 @@ namespace Solution
 
 					// GetColumns opens a second connection for each table while this one is still
 					// open.
-					database.Add(new Table(nameWithPrefix,GetColumns(row[SCHEMA_NAME_ROW] as string,row[TABLE_NAME_ROW].ToString()),this.name));
+					tableList.Add(new Table(nameWithPrefix,GetColumns(row[SCHEMA_NAME_ROW] as string,row[TABLE_NAME_ROW].ToString()),this.name));
 				}
 			}
 			finally
@@ -144,7 +144,7 @@ namespace Solution
 				connection.Close();
 			}
 
-			return( (Table[])database.ToArray( typeof(Table)));
+			return( (Table[])tableList.ToArray( typeof(Table)));
 		}
 
 		/// <summary>
@@ -153,7 +153,7 @@ namespace Solution
 		/// <returns></returns>
 		public StoredProcedure[] GetStoredProcedures()
 		{
-			ArrayList serviceProviderDBStoredProcedures=new ArrayList();
+			ArrayList storedProcedureList=new ArrayList();
 			OleDbConnection connection=new OleDbConnection(this.connectionString);
 			connection.Open();
 
@@ -165,7 +165,7 @@ namespace Solution
 
 				foreach(DataRow procedure in procedures.Rows)
 				{
-					serviceProviderDBStoredProcedures.Add(new StoredProcedure(procedure[2].ToString(),null,this));
+					storedProcedureList.Add(new StoredProcedure(procedure[2].ToString(),null,this));
 				}
 			}
 			finally
@@ -173,7 +173,7 @@ namespace Solution
 				connection.Close();
 			}
 
-			return (StoredProcedure[])(serviceProviderDBStoredProcedures.ToArray( typeof(StoredProcedure)));
+			return (StoredProcedure[])(storedProcedureList.ToArray( typeof(StoredProcedure)));
 
 		}
 
@@ -185,9 +185,9 @@ namespace Solution
 		public static Type GetFriendlyType(string systemTypeName)
 		{
 			string systemType="System."+systemTypeName;
-			Type type2=Type.GetType(systemType);
+			Type type=Type.GetType(systemType);
 			Type returnType=null; 
-			switch(type2.Name)
+			switch(type.Name)
 			{
 				case "Int32":
 					returnType=typeof(System.Int32);
@@ -214,12 +214,12 @@ namespace Solution
 		/// <summary>
 		/// Gets the System type given a friendly type name
 		/// </summary>
-		/// <param name="friendlTypeName"></param>
+		/// <param name="friendlyTypeName"></param>
 		/// <returns></returns>
-		public static Type GetSystemType(string friendlTypeName)
+		public static Type GetSystemType(string friendlyTypeName)
 		{
 			string type="System.";
-			switch(friendlTypeName)
+			switch(friendlyTypeName)
 			{
 				case "int":
 					type+="Int32";
@@ -237,7 +237,7 @@ namespace Solution
 					type+="Int64";
 					break;
 				default:
-					type+=friendlTypeName.Remove(1).ToUpper()+friendlTypeName.Substring(1);
+					type+=friendlyTypeName.Remove(1).ToUpper()+friendlyTypeName.Substring(1);
 					break;
 			}
 			return Type.GetType(type);

@@ -159,9 +159,9 @@ namespace Solution
 		/// </summary>
 		public void AddParameter(Parameter parameter)
 		{
-			foreach(Parameter therParameter in parameters)
+			foreach(Parameter otherParameter in parameters)
 			{
-				if(therParameter.Name==parameter.Name)
+				if(otherParameter.Name==parameter.Name)
 					return;
 			}
 			parameters.Add(parameter);
