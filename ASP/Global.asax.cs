@@ -68,8 +68,7 @@ namespace ASP
           // "StoredProcedures" or "Queries" is routed to those pages instead of Table.aspx.
           if (webServiceFile.StartsWith("StoredProcedures"))
           {
-            string type = "StoredProcedures";
-            HttpContext.Current.RewritePath("~/StoredProcedures.aspx?SolutionName=" + solutionName + "&WebServiceName=" + type + "");
+            HttpContext.Current.RewritePath("~/StoredProcedures.aspx?SolutionName=" + solutionName + "&WebServiceName=StoredProcedures");
           }
           else if (webServiceFile.StartsWith("Queries"))
           {
@@ -78,7 +77,7 @@ namespace ASP
           else
           {
             string tableName = webServiceFile.Replace(".asmx", "");
-            HttpContext.Current.RewritePath("~/Table.aspx?SolutionName=" + solutionName + "&TableName=" + tableName + "");
+            HttpContext.Current.RewritePath("~/Table.aspx?SolutionName=" + solutionName + "&TableName=" + tableName);
           }
         }
         else

@@ -43,21 +43,21 @@ namespace DataTableAccess
 
 		private static NegotiateStream Authenticate(NetworkStream ns, string sessionId )
 		{
-			NegotiateStream ns2 = new NegotiateStream(ns);
-			ns2.AuthenticateAsClient(
+			NegotiateStream authStream = new NegotiateStream(ns);
+			authStream.AuthenticateAsClient(
 				CredentialCache.DefaultNetworkCredentials,
 				"",
 				ProtectionLevel.None,
 				TokenImpersonationLevel.Impersonation);
-			StreamWriter writer = new StreamWriter(ns2);
-			StreamReader reader = new StreamReader(ns2);
+			StreamWriter writer = new StreamWriter(authStream);
+			StreamReader reader = new StreamReader(authStream);
 			writer.WriteLine(sessionId);
 			writer.Flush();
 			string response = reader.ReadLine();
 			if ( response == "N" )
 				throw new Exception(
 					"Concurrent access limit exceeded. Please wait for 5 minutes then try again.");
-			return ns2;
+			return authStream;
 		}
 
 		public static DataTable GetDataTable(PeldadorDatabaseCommand edc, string sessionId )
@@ -96,10 +96,9 @@ namespace DataTableAccess
 			try
 			{
 				NegotiateStream ns = 
-					Authenticate( connection.GetStream(), sessionId) as NegotiateStream;
+					Authenticate( connection.GetStream(), sessionId);
 				if ( ns != null )
 				{
-					StreamWriter writer = new StreamWriter( ns );
 					WriteObjectToStream( ns, edc );
 					object o = GetObjectFromStream(ns);
 					if ( o is DataTable )
@@ -143,9 +142,9 @@ namespace DataTableAccess
 
         private static void ExecuteSelectCommand(DataTable dataTable, OleDbCommand odc)
         {
-            OleDbDataAdapter sda = new OleDbDataAdapter(odc);
+            OleDbDataAdapter oda = new OleDbDataAdapter(odc);
             dataTable.Clear();
-            sda.Fill(dataTable);
+            oda.Fill(dataTable);
         }
 
         public static void ExecuteStoredProcedureCommand(DataTable dataTable, OleDbCommand odc)

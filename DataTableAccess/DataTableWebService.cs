@@ -82,7 +82,7 @@ namespace DataTableAccess
                         OleDbCommand command = 
                             new OleDbCommand( "ALTER TABLE [" + tableName.Replace( "]", "]]" ).Replace( ".", "].[" ) + "] ADD COLUMN [" + dc.ColumnName.Replace( "]", "]]" ) + "] " + nativeType, conn );
                         command.CommandType = CommandType.Text;
-                        int result = command.ExecuteNonQuery();
+                        command.ExecuteNonQuery();
                     }
             }
             finally

@@ -24,7 +24,6 @@ namespace DataTableAccess
 						object[] attrArray = mi.GetCustomAttributes(false);
 						foreach ( object attr in attrArray )
 						{
-							string name = attr.ToString();
 							if ( attr.ToString().Contains(attributeFilter))
 								aList.Add(mi);
 						}

@@ -68,7 +68,7 @@ namespace DataTableAccess
 					OleDbCommandBuilder builder = new OleDbCommandBuilder(da);
 					builder.QuotePrefix = "[";
 					builder.QuoteSuffix = "]";
-					da.Update( (DataTable)dataTable );
+					da.Update( dataTable );
 				}
 				finally
 				{
@@ -163,7 +163,7 @@ namespace DataTableAccess
 		{
 			InitializeState();
 			ArrayList aList = new ArrayList();
-			DataRow[] foundRows = (DataRow[]) dataTable.Select( filterExpression );
+			DataRow[] foundRows = dataTable.Select( filterExpression );
 			foreach ( DataRow dr in foundRows )
 				aList.Add( dr );
 			return (DataRow[]) aList.ToArray(typeof(DataRow));

@@ -80,8 +80,7 @@ namespace FenraVio
         public static DataTable GetDataTable(PeldadorDatabaseCommand edc, String sessionId, String solutionName, string securityEntityName, WebServiceTypes webServiceType)
         {
             DataTable dt = null;
-            System.Runtime.Remoting.Channels.Tcp.TcpChannel channel = null;
-            channel = new System.Runtime.Remoting.Channels.Tcp.TcpChannel(new System.Collections.Hashtable { { "name", "" } }, null, null);
+            System.Runtime.Remoting.Channels.Tcp.TcpChannel channel = new System.Runtime.Remoting.Channels.Tcp.TcpChannel(new System.Collections.Hashtable { { "name", "" } }, null, null);
             System.Runtime.Remoting.Channels.ChannelServices.RegisterChannel(channel, true);
             try
             {
@@ -118,8 +117,7 @@ namespace FenraVio
         public static bool UpdateDataSource(DataTable dataTable, PeldadorDatabaseCommand edc, String sessionId, String solutionName, string securityEntityName, bool entityIsStoredProcedure)
         {
             bool success = false;
-            System.Runtime.Remoting.Channels.Tcp.TcpChannel channel = null;
-            channel = new System.Runtime.Remoting.Channels.Tcp.TcpChannel(new System.Collections.Hashtable { { "name", "" } }, null, null);
+            System.Runtime.Remoting.Channels.Tcp.TcpChannel channel = new System.Runtime.Remoting.Channels.Tcp.TcpChannel(new System.Collections.Hashtable { { "name", "" } }, null, null);
             System.Runtime.Remoting.Channels.ChannelServices.RegisterChannel(channel, true);
             try
             {
@@ -142,9 +140,8 @@ namespace FenraVio
         }
         public static DataTable GetDataTableNonRemoting(PeldadorDatabaseCommand edc, String sessionId)
         {
-            TcpClient client;
             DataTable dt = null;
-            client = new TcpClient("localhost", Properties.Settings.Default.ServiceTcpPort);
+            TcpClient client = new TcpClient("localhost", Properties.Settings.Default.ServiceTcpPort);
             try
             {
                 NetworkStream ns = client.GetStream();
@@ -175,8 +172,7 @@ namespace FenraVio
         public static bool ExecutePeldadorCommand(DataTable dt, PeldadorDatabaseCommand edc)
         {
             bool success = false;
-            OleDbConnection conn = null;
-            conn = new OleDbConnection(edc.ConnectionString);
+            OleDbConnection conn = new OleDbConnection(edc.ConnectionString);
             conn.Open();
             try
             {

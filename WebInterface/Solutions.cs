@@ -64,7 +64,7 @@ public class Solutions
 		// The channel is registered only for the duration of one call and unregistered in finally,
 		// so a failed call does not leave it registered.
 		ChannelServices.RegisterChannel(chan, true);
-		int remotingServicePort = 33946;
+		int remotingServicePort = WebInterfaceRemoting.DEFAULT_SERVICE_PORT;
 		string strServiceTcpPort = ConfigurationSettings.AppSettings["ServiceTcpPort"];
 		if (strServiceTcpPort != null)
 		{
@@ -99,7 +99,7 @@ public class Solutions
 			{
 				// Only DataLayer entries are matched; other solution types with the same name are
 				// skipped, and null is returned when none match.
-				if (((Solution.Solution)(DataLayer)solutionObj).Name == dataLayerName)
+				if (((DataLayer)solutionObj).Name == dataLayerName)
 				{
 					return (DataLayer)solutionObj;
 				}

@@ -31,7 +31,7 @@ public class WebInterfaceRemoting
 
 	public static string GetWsdl(string solutionName, string webServiceName, string webServiceUrl, string type)
 	{
-		string tmp = "";
+		string wsdl = "";
 
 		// An unnamed channel: a name can be registered only once at a time, and each call registers its own.
 		TcpChannel chan = new TcpChannel(new Hashtable { { "name", "" } }, null, null);
@@ -66,13 +66,13 @@ public class WebInterfaceRemoting
 			{
 				remReq.WebServiceType = FenraVio.DataSourceAccess.WebServiceTypes.Sql;
 			}
-			tmp = remObject.GetWsdl(remReq);
+			wsdl = remObject.GetWsdl(remReq);
 		}
 		finally
 		{
 			ChannelServices.UnregisterChannel(chan);
 		}
-		return tmp;
+		return wsdl;
 	}
 
 	//This function gets the WSDL method with the name specified by the calling routine.
@@ -90,7 +90,7 @@ public class WebInterfaceRemoting
 
 	public static WsdlParameter[] GetFunctionParameters(Solution.WebService webService, string webMethodName)
 	{
-		WsdlParameter[] tmpWsdlParameters = new WsdlParameter[0];
+		WsdlParameter[] wsdlParameters = new WsdlParameter[0];
 		
 		TcpChannel chan = new TcpChannel(new Hashtable { { "name", "" } }, null, null);
 		ChannelServices.RegisterChannel(chan, true);
@@ -114,7 +114,7 @@ public class WebInterfaceRemoting
 				// an empty array.
 				if (wsdlMethod != null)
 				{
-					tmpWsdlParameters = wsdlMethod.Parameters;
+					wsdlParameters = wsdlMethod.Parameters;
 				}
 			}
 		}
@@ -122,12 +122,12 @@ public class WebInterfaceRemoting
 		{
 			ChannelServices.UnregisterChannel(chan);
 		}
-		return tmpWsdlParameters;
+		return wsdlParameters;
 	}
 
 	public static WsdlParameter[] GetTableParameters(Solution.WebService webService, string webMethodName)
 	{
-		WsdlParameter[] tmpWsdlParameters = new WsdlParameter[0];
+		WsdlParameter[] wsdlParameters = new WsdlParameter[0];
 		
 		TcpChannel chan = new TcpChannel(new Hashtable { { "name", "" } }, null, null);
 		ChannelServices.RegisterChannel(chan, true);
@@ -149,7 +149,7 @@ public class WebInterfaceRemoting
 				WsdlMethod wsdlMethod = GetWsdlMethod(wsdlMethods, webMethodName);
 				if (wsdlMethod != null)
 				{
-					tmpWsdlParameters = wsdlMethod.Parameters;
+					wsdlParameters = wsdlMethod.Parameters;
 				}
 			}
 		}
@@ -157,7 +157,7 @@ public class WebInterfaceRemoting
 		{
 			ChannelServices.UnregisterChannel(chan);
 		}
-		return tmpWsdlParameters;
+		return wsdlParameters;
 	}
 
 	public static string Invoke(string solutionName, string webServiceName, string webServiceType, 
